@@ -16,6 +16,7 @@ public class PlayerSingle : MonoBehaviour {
     }
 
     private void Update() {
+        Side = BoardControl.Instance.SideTurn; // one device plays both sides
         GetPlayerClick();
     }
 

@@ -1,0 +1,4 @@
+public enum NetworkingCode {
+    playerMakesMove,
+    switchTurn
+}
