@@ -51,10 +51,12 @@ namespace UnityEngine.Networking {
 
         public NetworkClient StartClient() => new NetworkClient(networkAddress, networkPort);
 
-        public async void StartHost() {
+        public void StartHost() {
             TcpListener listener = new TcpListener(IPAddress.Loopback, networkPort);
             listener.Start();
-            while (true) connections.Add(await listener.AcceptTcpClientAsync());
+            Task.Run(async () => {
+                while (true) connections.Add(await listener.AcceptTcpClientAsync());
+            });
         }
     }
 }
