@@ -42,10 +42,10 @@ public class GoogleNetworkManager : MonoBehaviour, RealTimeMultiplayerListener {
         DontDestroyOnLoad(gameObject);
 
         quitBtn.onClick.AddListener(() => { LeaveGame(); });
+        PlayGamesPlatform.Activate();
     }
 
     public void StartQuickGame() {
-        PlayGamesPlatform.Activate();
         PlayGamesPlatform.Instance.RealTime.CreateQuickGame(1, 1, 0, this);
     }
 

@@ -295,13 +295,9 @@ namespace UnityEngine {
     public static class Social {
         public static ISocialPlatform Active { get; set; }
 
-        public static void ReportScore(long score, string board, Action<bool> callback) {
-            if (Active != null) Active.ReportScore(score, board, callback); else callback(false);
-        }
+        public static void ReportScore(long score, string board, Action<bool> callback) => Active.ReportScore(score, board, callback);
 
-        public static void ShowLeaderboardUI() {
-            if (Active != null) Active.ShowLeaderboardUI(); else Console.WriteLine("Social: no platform is active");
-        }
+        public static void ShowLeaderboardUI() => Active.ShowLeaderboardUI();
     }
 
     public static class Application {

@@ -77,7 +77,6 @@ public class GameTests {
 
     [Fact]
     public void LeaderboardShowsReportedScores() {
-        PlayGamesPlatform.Activate();
         Social.ReportScore(7, "YOUR_WINS_ID", success => Assert.True(success));
         Assert.Contains("YOUR_WINS_ID: 7", Output(() => s.Command("leaderboard")));
     }
