@@ -50,7 +50,7 @@ namespace UnityEngine {
         public static bool operator ==(Object a, Object b) => Alive(a) || Alive(b) ? ReferenceEquals(a, b) : true;
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        internal Object Copy() => (Object)MemberwiseClone();
+        internal virtual Object Copy() => (Object)MemberwiseClone();
 
         public static void Destroy(Object o) {
             if (o is GameObject go) {
@@ -154,6 +154,14 @@ namespace UnityEngine {
         private List<KeyValuePair<IEnumerator, float>> routines = new List<KeyValuePair<IEnumerator, float>>();
 
         public static void print(object message) => Console.WriteLine(message);
+
+        // A copy is a new behaviour: it wakes, starts and runs its own coroutines.
+        internal override Object Copy() {
+            MonoBehaviour copy = (MonoBehaviour)base.Copy();
+            copy.awoken = copy.started = false;
+            copy.routines = new List<KeyValuePair<IEnumerator, float>>();
+            return copy;
+        }
 
         internal void Send(string message) {
             for (Type t = GetType(); t != typeof(MonoBehaviour); t = t.BaseType) {
