@@ -50,7 +50,7 @@ public class Scene {
         online = Add<GoogleNetworkManager>("menuCanvas", canvas, "playerPrefab", Prefab<Player>(), "quitBtn", quitBtn, "QuitBtnText", quitText,
             "CountDownText", countDown, "EndGameText", endText, "ConsoleText", consoleText, "AdManager", Ui<AdManager>("AdManager"));
         menu = Add<MenuManager>("menus", menus, "menuCanvas", canvas, "musicSlider", musicSlider, "fxSlider", fxSlider, "inGameMusicSlider", inGameMusicSlider,
-            "inGameFXSlider", inGameFXSlider, "musicSource", music, "googleNetworkManager", online.gameObject, "offlineManager", offline.gameObject);
+            "inGameFXSlider", inGameFXSlider, "musicSource", music);
         lan = Add<NetworkManager_Custom>("menuPanel", canvas);
     }
 

@@ -11,9 +11,7 @@ namespace UnityEngine.Networking {
         public const short Connect = 32, Disconnect = 33;
     }
 
-    public class NetworkMessage {
-        public short msgType;
-    }
+    public class NetworkMessage { }
 
     public delegate void NetworkMessageDelegate(NetworkMessage netMsg);
 
@@ -35,7 +33,7 @@ namespace UnityEngine.Networking {
             if (connecting == null || !connecting.IsCompleted) return;
             short type = connecting.IsCompletedSuccessfully ? MsgType.Connect : MsgType.Disconnect;
             connecting = null;
-            if (handlers.TryGetValue(type, out NetworkMessageDelegate handler)) handler(new NetworkMessage { msgType = type });
+            if (handlers.TryGetValue(type, out NetworkMessageDelegate handler)) handler(new NetworkMessage());
         }
     }
 
