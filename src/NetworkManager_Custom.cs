@@ -34,8 +34,7 @@ public class NetworkManager_Custom : NetworkManager {
     }
 
     void SetIPAddress() {
-        string IP_ADDRESS = "127.0.0.1";
-        NetworkManager.singleton.networkAddress = IP_ADDRESS;
+        NetworkManager.singleton.networkAddress = "127.0.0.1";
     }
 
     void SetPort() {
