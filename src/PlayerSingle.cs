@@ -90,14 +90,14 @@ public class PlayerSingle : MonoBehaviour {
 
         if (man.GetType() == typeof(Pawn)) {
             if (tileDestination.Z == 7 || tileDestination.Z == 0) {
-                var manNew = (Instantiate(Resources.Load("Prefabs/" + man.team + "/Queen", typeof(GameObject))) as GameObject);
-                manNew.transform.position = man.transform.position;
-                manNew.transform.rotation = man.transform.rotation;
-                manNew.GetComponent<Chessman>().tile = man.tile;
-                manNew.GetComponent<Chessman>().side = man.side;
-                manNew.GetComponent<Chessman>().team = man.team;
+                var promoted = Instantiate(Resources.Load("Prefabs/" + man.team + "/Queen", typeof(GameObject))) as GameObject;
+                promoted.transform.position = man.transform.position;
+                promoted.transform.rotation = man.transform.rotation;
+                promoted.GetComponent<Chessman>().tile = man.tile;
+                promoted.GetComponent<Chessman>().side = man.side;
+                promoted.GetComponent<Chessman>().team = man.team;
                 Destroy(man.gameObject);
-                man = manNew.GetComponent<Chessman>();
+                man = promoted.GetComponent<Chessman>();
             }
         }
 
